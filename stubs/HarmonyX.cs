@@ -1,0 +1,11 @@
+// Stand-in for HarmonyX's UnpatchSelf, which Lib.Harmony lacks.
+namespace HarmonyLib
+{
+    public static class HarmonyXExtensions
+    {
+        public static void UnpatchSelf(this Harmony harmony)
+        {
+            harmony.UnpatchAll(harmony.Id);
+        }
+    }
+}
