@@ -176,9 +176,15 @@ namespace CraftQueue
             InventoryGui gui = InventoryGui.instance;
             Player player = Player.m_localPlayer;
             if (gui == null || player == null || !InventoryGui.IsVisible())
+            {
+                CraftQueuePlugin.Log.LogInfo("Ventana de crafteo cerrada o sin jugador.");
                 return;
+            }
             if (Chat.instance != null && Chat.instance.HasFocus())
-                return; // está escribiendo en el chat
+            {
+                CraftQueuePlugin.Log.LogInfo("Está escribiendo en el chat; no se inicia la cola.");
+                return;
+            }
 
             // The timer is non-negative while a craft counts down and negative when idle. Every
             // check in this class depends on that.
