@@ -75,7 +75,7 @@ namespace CraftQueue
 
         private static void OnMax()
         {
-            // The button shows only while a recipe is selected.
+            // Shown only while a recipe is selected.
             CraftQueueState.TryGetSelected(InventoryGui.instance, out Recipe recipe, out _);
             CraftQueuePlugin.QueueCount.Value = CraftQueueState.MaxCraftable(Player.m_localPlayer, recipe, CraftQueuePlugin.MaxQueue);
         }

@@ -20,7 +20,7 @@ namespace UnityEngine
 
         public static void Destroy(Object obj)
         {
-            Engine.Remove(obj as MonoBehaviour);
+            Engine.Remove(obj as Component);
         }
     }
 
@@ -78,7 +78,7 @@ namespace UnityEngine
             T component = new T();
             component.gameObject = this;
             _components.Add(component);
-            Engine.Add(component as MonoBehaviour);
+            Engine.Add(component);
             return component;
         }
 
@@ -147,7 +147,8 @@ namespace UnityEngine
 
     public static class Engine
     {
-        private static readonly List<MonoBehaviour> _live = new List<MonoBehaviour>();
+        // Only MonoBehaviours here have Awake, Update or OnDestroy.
+        private static readonly List<Component> _live = new List<Component>();
 
         public static void Press(KeyCode key)
         {
@@ -157,28 +158,26 @@ namespace UnityEngine
         public static void Frame(float deltaTime)
         {
             Time.deltaTime = deltaTime;
-            foreach (MonoBehaviour behaviour in _live.ToArray())
-                Call(behaviour, "Update");
+            foreach (Component component in _live.ToArray())
+                Call(component, "Update");
             Input._pressed.Clear();
         }
 
-        internal static void Add(MonoBehaviour behaviour)
+        internal static void Add(Component component)
         {
-            if (behaviour == null)
-                return;
-            _live.Add(behaviour);
-            Call(behaviour, "Awake");
+            _live.Add(component);
+            Call(component, "Awake");
         }
 
-        internal static void Remove(MonoBehaviour behaviour)
+        internal static void Remove(Component component)
         {
-            if (_live.Remove(behaviour))
-                Call(behaviour, "OnDestroy");
+            if (_live.Remove(component))
+                Call(component, "OnDestroy");
         }
 
-        private static void Call(MonoBehaviour behaviour, string message)
+        private static void Call(Component component, string message)
         {
-            behaviour.GetType().GetMethod(message, BindingFlags.Instance | BindingFlags.NonPublic)?.Invoke(behaviour, null);
+            component.GetType().GetMethod(message, BindingFlags.Instance | BindingFlags.NonPublic)?.Invoke(component, null);
         }
     }
 }
@@ -229,7 +228,7 @@ namespace UnityEngine.UI
     {
         public UnityEvent<float> onValueChanged = new UnityEvent<float>();
         public float minValue;
-        public float maxValue = 1f;
+        public float maxValue;
         public bool wholeNumbers;
         private float _value;
 

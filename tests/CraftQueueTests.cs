@@ -66,10 +66,11 @@ namespace CraftQueue.Tests
         [Fact]
         public void QueueKeyStartsQueueCountCraftsThatChainUntilDone()
         {
-            // Wood for 5 crafts: another QueueCount would not end with "done".
+            // Wood for 5 crafts: another QueueCount would not end as done.
+            CraftQueuePlugin.Language.Value = LanguageMode.Spanish;
             Frames(20, KeyCode.F8);
             Assert.Equal(5, Clubs());
-            Assert.Contains("Cola detenida: done", _log.ToString());
+            Assert.Contains("Cola detenida: terminada", _log.ToString());
         }
 
         [Theory]
@@ -103,7 +104,7 @@ namespace CraftQueue.Tests
             player.GetInventory().RemoveItem("Wood", cause == "low" ? 7 : cause == "taken" ? 9 : 0);
             player.GetInventory().m_slots = cause == "full" ? 2 : 32;
             player.m_health = cause == "dead" ? 0f : 1f;
-            // 3.0 away is within MaxMoveDistance, 3.1 is not; hits of 0.1 don't stop.
+            // 3.0 away and hits of 0.1 must not stop the queue.
             player.transform.position = new Vector3(2f, 1f, cause == "moved" ? 2.2f : 2f);
             if (cause == "cancelled")
                 _gui.OnCraftCancelPressed();
