@@ -53,19 +53,18 @@ namespace CraftQueue
 
         private static void OnMinus()
         {
-            Step(-1);
+            // BepInEx keeps QueueCount within 1..MaxQueue.
+            CraftQueuePlugin.QueueCount.Value -= Step();
         }
 
         private static void OnPlus()
         {
-            Step(1);
+            CraftQueuePlugin.QueueCount.Value += Step();
         }
 
-        private static void Step(int sign)
+        private static int Step()
         {
-            bool shift = Input.GetKey(KeyCode.LeftShift) || Input.GetKey(KeyCode.RightShift);
-            // BepInEx keeps the result within 1..MaxQueue.
-            CraftQueuePlugin.QueueCount.Value += sign * (shift ? CraftQueuePlugin.UiStep.Value : 1);
+            return Input.GetKey(KeyCode.LeftShift) || Input.GetKey(KeyCode.RightShift) ? CraftQueuePlugin.UiStep.Value : 1;
         }
 
         private static void OnSlider(float value)

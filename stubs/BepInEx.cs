@@ -21,7 +21,7 @@ namespace BepInEx
     {
         public enum DependencyFlags
         {
-            SoftDependency = 2
+            SoftDependency
         }
 
         public BepInDependency(string guid, DependencyFlags flags)

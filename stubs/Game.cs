@@ -22,7 +22,7 @@ public class InventoryGui : MonoBehaviour
 
     public static bool IsVisible()
     {
-        return instance != null && instance.m_visible;
+        return instance.m_visible;
     }
 
     public void Select(Recipe recipe, ItemDrop.ItemData upgrade)
@@ -32,9 +32,9 @@ public class InventoryGui : MonoBehaviour
 
     public void OnCraftPressed()
     {
-        Recipe recipe = m_selectedRecipe?.Recipe;
+        Recipe recipe = m_selectedRecipe.Recipe;
         Player player = Player.m_localPlayer;
-        if (recipe == null || !player.HaveRequirements(recipe, false, 1, 1) ||
+        if (!player.HaveRequirements(recipe, false, 1, 1) ||
             !player.GetInventory().CanAddItem(recipe.m_item.gameObject, recipe.m_amount))
             return;
         m_craftRecipe = recipe;
@@ -193,8 +193,7 @@ public class Inventory
 
     public int CountItems(string name, int quality, bool matchWorldLevel)
     {
-        ItemDrop.ItemData item;
-        return m_items.TryGetValue(name, out item) ? item.m_stack : 0;
+        return m_items.TryGetValue(name, out ItemDrop.ItemData item) ? item.m_stack : 0;
     }
 
     public bool CanAddItem(GameObject prefab, int stack)

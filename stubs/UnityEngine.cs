@@ -136,7 +136,7 @@ namespace UnityEngine
 
         public static bool GetKey(KeyCode key)
         {
-            return _pressed.Contains(key);
+            return _pressed.Contains(key) || Engine.Held.Contains(key);
         }
     }
 
@@ -147,8 +147,9 @@ namespace UnityEngine
 
     public static class Engine
     {
-        // Only MonoBehaviours here have Awake, Update or OnDestroy.
+        // Only MonoBehaviours have Awake, Update or OnDestroy.
         private static readonly List<Component> _live = new List<Component>();
+        public static readonly HashSet<KeyCode> Held = new HashSet<KeyCode>();
 
         public static void Press(KeyCode key)
         {

@@ -122,9 +122,9 @@ namespace CraftQueue.Tests
             // Auto follows the game's Spanish; then the setting asks for English.
             Localization.instance.m_language = "Spanish";
             Frames(1, KeyCode.None);
-            Engine.Press(KeyCode.LeftShift);
+            Engine.Held.Add(KeyCode.LeftShift);
             Click("Plus");
-            Frames(1, KeyCode.None);
+            Engine.Held.Clear();
             Click("Minus");
             Assert.Equal(14, CraftQueuePlugin.QueueCount.Value);
             Slider slider = Control("Slider").GetComponent<Slider>();
