@@ -87,7 +87,7 @@ namespace CraftQueue.Tests
         [InlineData("dead", true, "dead or gone")]
         [InlineData("closed", true, "window closed")]
         [InlineData("moved", true, "moved away")]
-        [InlineData("cancelled", true, "[Center] Queue stopped: craft cancel")]
+        [InlineData("cancelled", true, "[Center] Queue stopped: craft cancelled")]
         [InlineData("hit", true, "took damage")]
         [InlineData("cancel key", true, "cancelled by key")]
         public void QueueIsRefusedOrStops(string cause, bool running, string message)
