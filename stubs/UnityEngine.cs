@@ -44,8 +44,11 @@ namespace UnityEngine
 
         public Vector3 position;
 
+        public Transform parent;
+
         public void SetParent(Transform parent, bool worldPositionStays)
         {
+            this.parent = parent;
             parent._children.Add(this);
         }
 
@@ -147,7 +150,6 @@ namespace UnityEngine
 
     public static class Engine
     {
-        // Only MonoBehaviours have Awake, Update or OnDestroy.
         private static readonly List<Component> _live = new List<Component>();
         public static readonly HashSet<KeyCode> Held = new HashSet<KeyCode>();
 
