@@ -54,7 +54,7 @@ namespace CraftQueue
             _harmony.PatchAll(typeof(CraftQueuePlugin).Assembly);
             Log.LogInfo($"{Name} {Version} cargado. Tecla={QueueKey.Value}, cancelar={CancelKey.Value}, " +
                         $"cantidad={QueueCount.Value}, " +
-                        $"CraftFromChests presente={Chainloader_HasCraftFromChests()}");
+                        $"CraftFromChests presente={HasCraftFromChests()}");
         }
 
         private void Update()
@@ -75,7 +75,7 @@ namespace CraftQueue
             _harmony?.UnpatchSelf();
         }
 
-        private static bool Chainloader_HasCraftFromChests()
+        private static bool HasCraftFromChests()
         {
             // Used only for the startup log line.
             return Chainloader.PluginInfos.ContainsKey("toxo.craftfromchests");
