@@ -24,7 +24,7 @@ namespace CraftQueue
         internal static ConfigEntry<KeyCode> CancelKey;
         internal static ConfigEntry<int> QueueCount;
         internal static ConfigEntry<float> MaxMoveDistance;
-        internal static ConfigEntry<int> UiStep;
+        internal static ConfigEntry<int> ShiftStep;
         internal static ConfigEntry<LanguageMode> Language;
 
         internal const int MaxQueue = 999;
@@ -42,7 +42,7 @@ namespace CraftQueue
             QueueCount = Config.Bind("General", "QueueCount", 5,
                 new ConfigDescription("Number of crafts in a row. The panel's slider also sets it.",
                     new AcceptableValueRange<int>(1, MaxQueue)));
-            UiStep = Config.Bind("UI", "ShiftStep", 10,
+            ShiftStep = Config.Bind("UI", "ShiftStep", 10,
                 new ConfigDescription("How much -/+ add or remove while Shift is held.",
                     new AcceptableValueRange<int>(2, 100)));
             MaxMoveDistance = Config.Bind("General", "MaxMoveDistance", 3f,

@@ -64,7 +64,7 @@ namespace CraftQueue
 
         private static int Step()
         {
-            return Input.GetKey(KeyCode.LeftShift) || Input.GetKey(KeyCode.RightShift) ? CraftQueuePlugin.UiStep.Value : 1;
+            return Input.GetKey(KeyCode.LeftShift) || Input.GetKey(KeyCode.RightShift) ? CraftQueuePlugin.ShiftStep.Value : 1;
         }
 
         private static void OnSlider(float value)
