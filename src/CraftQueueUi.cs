@@ -13,7 +13,7 @@ namespace CraftQueue
         public static void Refresh(InventoryGui gui)
         {
             // Built again for a new crafting panel.
-            if (gui.m_crafting.Find("CraftQueuePanel") == null)
+            if (_panel == null || _panel.transform.parent != gui.m_crafting)
                 Build(gui.m_crafting);
             _panel.SetActive(InventoryGui.IsVisible() && CraftQueueState.TryGetSelected(gui, out Recipe recipe,
                 out ItemDrop.ItemData itemData) && recipe != null && itemData == null);
